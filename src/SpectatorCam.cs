@@ -36,7 +36,7 @@ namespace WWFlyers
         {
             planes.Clear();
             foreach (var d in Damageable.All)
-                if (d != null && d.kind == Damageable.Kind.Aircraft && !d.Dead) planes.Add(d);
+                if (d != null && d.kind == TargetKind.Plane && !d.Dead) planes.Add(d);
             // Sorting by netId gives the same cycle order each time the list is rebuilt.
             planes.Sort((a, b) => a.netId.CompareTo(b.netId));
         }
