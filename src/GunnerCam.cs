@@ -1,6 +1,3 @@
-using FishNet.Managing;
-using FishNet.Serializing;
-using FishNet.Transporting;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -239,7 +236,7 @@ namespace WWFlyers
                     {
                         var d = mouse.delta.ReadValue();
                         sYaw += d.x * 0.04f * senseF;
-                        sPitch = Mathf.Clamp(sPitch - d.y * 0.04f * senseF, -25f, 45f);
+                        sPitch = Mathf.Clamp(sPitch + d.y * 0.04f * senseF, -25f, 45f);
                     }
                     float fine = key != null && key.leftShiftKey.isPressed ? 0.3f : 1f;
                     if (key != null)

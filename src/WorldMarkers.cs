@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace WWFlyers
 {
-    /// <summary>Floating tags pinned over the world: one per live ship and tank,
+    /// <summary>Floating tags pinned over the world: one per live plane and tank,
     /// with a name and the distance in metres, colored friend or foe.</summary>
     public class WorldMarkers : MonoBehaviour
     {
@@ -76,9 +76,9 @@ namespace WWFlyers
                 {
                     if (d == null || d.Dead) continue;
                     if (mine != null && d.gameObject == mine) continue;
-                    if (d.kind != TargetKind.Ship && d.kind != TargetKind.Tank) continue;
+                    if (d.kind != TargetKind.Plane && d.kind != TargetKind.Tank) continue;
                     bool isEnemy = !spect && d.team != me;
-                    float height = d.kind == TargetKind.Ship ? 7f : 9f;
+                    float height = d.kind == TargetKind.Plane ? 7f : 9f;
                     var world = d.transform.position + Vector3.up * height;
                     var sp = cam.WorldToScreenPoint(world);
                     if (sp.z <= 0f) continue;
@@ -105,6 +105,7 @@ namespace WWFlyers
                     float sz = isEnemy ? 1.15f : 0.9f;
                     tg.dot.rectTransform.sizeDelta = new Vector2(18, 18) * sz;
                 }
+                HandleClick(cam);
             }
             for (int i = used; i < tags.Count; i++)
                 tags[i].rt.gameObject.SetActive(false);
@@ -122,7 +123,7 @@ namespace WWFlyers
             for (int i = 0; i < used; i++)
             {
                 var tg = tags[i];
-                if (tg.target == null || tg.target.kind != TargetKind.Ship) continue;
+                if (tg.target == null || tg.target.kind != TargetKind.Plane) continue;
                 float d = ((Vector2)tg.rt.position - click).sqrMagnitude;
                 if (d < bestD) { bestD = d; best = tg; }
             }
