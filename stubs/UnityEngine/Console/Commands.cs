@@ -23,15 +23,15 @@ namespace UnityStandIn {
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         static readonly Regex Tags = new Regex("<noparse>(.*?)</noparse>|</?[a-zA-Z#][^<>]*>", RegexOptions.Singleline);
 
-        /// <summary>Runs one command; returns the screen block, an error line, or null. Inputs let at
-        /// least two frames pass (through wait), so the next command sees their effect.</summary>
+        /// <summary>Runs one command; returns the screen block, an error line, or null. Inputs let
+        /// two frames pass (through wait), so the next command sees their effect; a held input
+        /// stays held while the commands after it run.</summary>
         public static string Run(string line, Action<float> wait = null) {
             wait ??= s => { for (int n = Mathf.RoundToInt(s / Host.FixedDt); n > 0; n--) Host.Frame(Host.FixedDt); };
             line = line.Trim();
             int space = line.IndexOf(' ');
             string cmd = space < 0 ? line : line.Substring(0, space), rest = space < 0 ? "" : line.Substring(space + 1).Trim();
             string[] a = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            float hold = 0f;
             try {
                 switch (cmd) {
                     case "": case "quit": return null;
@@ -62,12 +62,11 @@ namespace UnityStandIn {
             catch (Exception e) {
                 Debug.LogException(e);   // a UI listener's fault is logged and play goes on, as in Unity
             }
-            wait(hold + 2 * Host.FixedDt);
+            wait(2 * Host.FixedDt);
             return null;
 
             // Holds every input for the same seconds, once all of them have parsed.
             void Press(float seconds, params (AxisControl control, float value)[] inputs) {
-                hold = seconds;
                 foreach (var i in inputs) StandInUiHooks.Press(i.control, i.value, seconds);
             }
         }
