@@ -1,4 +1,4 @@
-// Stand-in for Unity (UnityEngine): AudioSource, a sound player (no sound; what plays and for how long is tracked).
+// Stand-in for Unity (UnityEngine): AudioSource, a sound player's settings (data only; there is no sound).
 namespace UnityEngine {
     /// <summary>A clip and how it would be played.</summary>
     public sealed class AudioSource : Behaviour {
@@ -7,6 +7,7 @@ namespace UnityEngine {
         public bool loop, playOnAwake = true, ignoreListenerVolume;
         public AudioRolloffMode rolloffMode;
 
+        /// <summary>There is no sound card: nothing plays.</summary>
         public void Play() { }
 
         /// <summary>Plays the clip from a temporary object at the point, removed when the clip ends.</summary>
