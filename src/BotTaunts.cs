@@ -32,7 +32,7 @@ namespace WWFlyers
             // Only the host or server decides banter; clients would otherwise post duplicate
             // lines, since every line is broadcast through NetSession.Post.
             if (!Authority()) return;
-            if (victim == null || victim.kind != DamageKind.Plane) return;
+            if (victim == null || victim.kind != TargetKind.Plane) return;
 
             bool humanVictim = IsHumanPilot(victim);
             bool humanAttacker = attacker != null && attacker.isHuman;
@@ -61,12 +61,12 @@ namespace WWFlyers
                 lastBotVsBot = Time.time;
                 string[] win = (attacker.team == Team.Allies) ? BotWonAllied : BotWonCentral;
                 string[] lose = (victim.team == Team.Allies) ? BotLostAllied : BotLostCentral;
-                // The winner's line runs first and takes the global cooldown, so the loser's
-                // non-guaranteed line is normally dropped by that cooldown check.
-                TryBot(attacker.playerName, attacker.team, win, "", 0.6f, guaranteed: false);
+                // The winner's line runs first and takes the global cooldown, so the loser
+                // answers past the cooldowns, on its own 50% roll, only when the winner spoke.
                 // The extra 1.4 s delay keeps the loser speaking after the winner, whose own delay
                 // is at most 2 s.
-                TryBot(victim.displayName, victim.team, lose, "", 0.5f, guaranteed: false, extraDelay: 1.4f);
+                if (TryBot(attacker.playerName, attacker.team, win, "", 0.6f, guaranteed: false) && Random.value <= 0.5f)
+                    TryBot(victim.displayName, victim.team, lose, "", 1f, guaranteed: true, extraDelay: 1.4f);
             }
         }
 
@@ -226,19 +226,19 @@ namespace WWFlyers
 
         /// <summary>
         /// guaranteed skips the cooldowns and the chance roll but still stamps both timestamps, so
-        /// it delays later optional lines.
+        /// it delays later optional lines. True when the line was queued.
         /// </summary>
-        static void TryBot(string bot, Team team, string[] bank, string humanName, float chance,
+        static bool TryBot(string bot, Team team, string[] bank, string humanName, float chance,
                            bool guaranteed, float extraDelay = 0f)
         {
             // A nameless bot or an empty bank silently produces nothing and leaves the cooldowns
             // untouched.
-            if (string.IsNullOrEmpty(bot) || bank == null || bank.Length == 0) return;
+            if (string.IsNullOrEmpty(bot) || bank == null || bank.Length == 0) return false;
             if (!guaranteed)
             {
-                if (Time.time - lastAny < GlobalCooldown) return;
-                if (lastByBot.TryGetValue(bot, out float last) && Time.time - last < PerBotCooldown) return;
-                if (Random.value > chance) return;
+                if (Time.time - lastAny < GlobalCooldown) return false;
+                if (lastByBot.TryGetValue(bot, out float last) && Time.time - last < PerBotCooldown) return false;
+                if (Random.value > chance) return false;
             }
 
             // Timestamps are set when the line is queued, not when it is spoken, so the delay
@@ -256,6 +256,7 @@ namespace WWFlyers
             // The coroutine runs on the session object, so the queued line is lost if the session
             // is destroyed first.
             if (sess != null) sess.StartCoroutine(Say(bot, team, line, delay));
+            return true;
         }
 
         static IEnumerator Say(string bot, Team team, string line, float delay)

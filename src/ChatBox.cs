@@ -311,7 +311,7 @@ namespace WWFlyers
             var mgr = MatchManager.I;
             if (mgr != null)
             {
-                if (mgr.State == MatchState.NotStarted ||
+                if (mgr.State == MatchState.None ||
                     (GameUI.MenuUp && mgr.State != MatchState.Lobby))
                     alpha = 0f;
             }
@@ -358,7 +358,8 @@ namespace WWFlyers
                     historyIndex = -1;
                     typed.Clear();
                     composeLine.gameObject.SetActive(true);
-                    Cursor.lockState = CursorLockMode.Locked;
+                    Cursor.lockState = CursorLockMode.None;
+                    Cursor.visible = true;
                 }
                 return;
             }

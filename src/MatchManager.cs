@@ -276,14 +276,16 @@ namespace WWFlyers {
         }
 
         /// <summary>
-        /// A human's side, plane, role and spectating; a change takes it out of the battle, to come back
-        /// with it on EnterBattle. False when nothing changed.
+        /// A human's side, plane, role and spectating; one in the battle is sent in again with the change
+        /// (or out, to watch). False when nothing changed.
         /// </summary>
         public bool SetChoice(Human h, Team team, int planeIdx, bool spectate, PlayerRole role) {
             if (h.team == team && h.planeIdx == planeIdx && h.spectate == spectate && h.role == role) return false;
-            if (h.inBattle) Withdraw(h);
+            bool wasIn = h.inBattle;
+            if (wasIn) Withdraw(h);
             h.team = team; h.planeIdx = planeIdx; h.spectate = spectate; h.role = role;
-            if (h.rec != null && !h.inBattle) h.rec.team = team;
+            if (h.rec != null) h.rec.team = team;
+            if (wasIn && !spectate) Deploy(h);
             if (h.isLocal) ApplyCameras();
             return true;
         }

@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using WWFlyers.Net;
+using Xunit;
+
+namespace WWFlyers.Tests
+{
+    /// <summary>Issue 6: hosting a game and joining it over UDP.</summary>
+    public class NetTests
+    {
+        [Fact]
+        public void AClientJoinsTheHostsLobbyPlaysAndChats()
+        {
+            using var host = new PlayerProcess(null, "-uipage", "host");
+            host.Send("fill Pilot Hosty\nclick OPEN LOBBY");
+            Assert.True(host.WaitForOutput("Listening on UDP port 7778", 20));
+            using var client = new PlayerProcess(null, "-join", "127.0.0.1", "-name", "Clienty");
+            Assert.Contains("Hosty  (host)", client.ScreenWith("Hosty"));
+            Assert.Contains("Clienty", host.ScreenWith("Clienty"));
+            client.Send("click AXIS");
+            host.Send("click START MATCH");
+            Assert.Contains("ALLIES 0", host.ScreenWith("SPEED"));
+            Assert.Contains("AXIS 0", client.ScreenWith("SPEED"));
+            client.Send("key Y\ntype hello from the front\nkey Enter");
+            Assert.Contains("Clienty: hello from the front", host.ScreenWith("hello from the front"));
+            host.Send("quit");
+            Assert.Contains("JOIN A GAME", client.ScreenWith("The server closed the game."));
+        }
+
+        [Fact]
+        public void JoinFailuresReturnWithAReason()
+        {
+            using var g = new TestGame();
+            g.Run("click Join Game");
+            Assert.Contains("Cannot find the server", g.Run("fill host:port no.such.host.invalid\nclick CONNECT\nscreen"));
+            Assert.Contains("refused", g.Run("fill host:port 127.0.0.1:7779\nclick CONNECT\nwait 1\nscreen"));
+            // A server that never answers: the Connecting page gives up after 10 seconds.
+            using var mute = new UdpClient(new IPEndPoint(IPAddress.Loopback, 7779));
+            Assert.Contains("Connecting to 127.0.0.1...", g.Run("click CONNECT\nwait 1\nscreen"));
+            Assert.Contains("No answer from the server.", g.Run("wait 10\nscreen"));
+        }
+
+        [Fact]
+        public void AClientThatFallsSilentIsDropped()
+        {
+            using var g = new TestGame();
+            g.Run("click Host Game\nclick OPEN LOBBY");
+            using var ghost = new UdpClient();
+            ghost.Connect(IPAddress.Loopback, NetSession.Port);
+            byte[] hello = NetCodec.Encode(Msg.Hello, "Ghost");
+            ghost.Send(hello, hello.Length);
+            Assert.Contains("Ghost", g.Run("wait 1\nscreen"));
+            var from = new IPEndPoint(IPAddress.Any, 0);
+            NetCodec.Decode(ghost.Receive(ref from), out Msg answer);
+            Assert.Equal(Msg.Welcome, answer);
+            Assert.DoesNotContain("Ghost", g.Run("wait 11\nscreen"));
+        }
+
+        [Fact]
+        public void EveryMessageKindRoundTrips()
+        {
+            var v = new Vector3(1.5f, -2f, 3f);
+            var q = new Quaternion(0.1f, 0.2f, 0.3f, 0.9f);
+            var samples = new Dictionary<Msg, object[]>
+            {
+                [Msg.Hello] = new object[] { "Biggles" },
+                [Msg.Welcome] = new object[] { 7, true },
+                [Msg.Lobby] = new object[] { new List<object[]> { new object[] { "Hosty", true, false, (byte)1, (byte)0 }, new object[] { "Ace", false, true, (byte)2, (byte)1 } } },
+                [Msg.Choice] = new object[] { (byte)2, (byte)1, false, (byte)1 },
+                [Msg.Enter] = new object[0],
+                [Msg.PlaneState] = new object[] { v, q, true },
+                [Msg.GunAim] = new object[] { 91.5f, 40f },
+                [Msg.GunFire] = new object[0],
+                [Msg.Bomb] = new object[0],
+                [Msg.Snapshot] = new object[] { new List<object[]> { new object[] { (ushort)300, (byte)3, (byte)1, (byte)2, v, q, 0.5f, "Ace", 4 } } },
+                [Msg.Match] = new object[] { (byte)2, 590f, -1f, (byte)0, 120, 80, 0f, -1f, (ushort)12, 3 }
+                    .Concat(Enumerable.Range(0, 15).Select(i => (object)i)).Append(new List<object[]> { new object[] { 3, "Ace", (byte)1, true, 100, 1, 0 } }).ToArray(),
+                [Msg.Boom] = new object[] { v, (byte)101, false, (byte)2 },
+                [Msg.Launch] = new object[] { v, v, (byte)2, (ushort)9 },
+                [Msg.Shot] = new object[] { v, v, 0.18f, (ushort)9 },
+                [Msg.Feed] = new object[] { "Ace shot down Hun", (byte)1 },
+                [Msg.Scored] = new object[] { "AIRCRAFT", 100 },
+                [Msg.Chat] = new object[] { "Ace", (byte)0, "hello" },
+                [Msg.Bye] = new object[0],
+            };
+            Assert.Equal(System.Enum.GetValues(typeof(Msg)).Length, samples.Count);
+            foreach (var s in samples)
+            {
+                object[] back = NetCodec.Decode(NetCodec.Encode(s.Key, s.Value), out Msg type);
+                Assert.Equal(s.Key, type);
+                Assert.Equal(s.Value, back);
+            }
+        }
+    }
+}
