@@ -33,7 +33,9 @@ namespace WWFlyers {
                 // Only a target already near the nose pulls the shot.
                 if (Vector3.Angle(dir, to) < 12f) dir = Vector3.Slerp(dir, to.normalized, assist);
             }
-            Tracer.Fire(from, Quaternion.LookRotation(dir), owner, bulletSpeed, damage, pc.Velocity);
+            // A client's own shots are visual only: the server's copy of the plane fires the real ones.
+            if (Net.NetSession.IsClientMode) Tracer.FireVisual(from, dir, bulletSpeed, 0.18f, pc.Velocity);
+            else Tracer.Fire(from, Quaternion.LookRotation(dir), owner, bulletSpeed, damage, pc.Velocity);
             if (left && FxLibrary.I != null) FxLibrary.Play(FxLibrary.I.gunShots, from, 0.5f);
         }
     }

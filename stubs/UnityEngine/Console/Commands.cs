@@ -38,7 +38,7 @@ namespace UnityStandIn {
                     case "screen": return Screen();
                     case "wait": wait(Number(a, 0)); return null;
                     case "click": Click(rest); break;
-                    case "fill": Fill(Arg(a, 0), rest.Substring(a[0].Length).Trim()); break;
+                    case "fill": Arg(a, 0); Fill(a); break;
                     case "slide":
                         var slider = Find<Slider>(c => c.name.Contains(Arg(a, 0), StringComparison.OrdinalIgnoreCase), "slider " + rest);
                         slider.value = Number(a, 1);
@@ -105,9 +105,19 @@ namespace UnityStandIn {
             b.onClick.Invoke();
         }
 
-        /// <summary>Replaces the text of the field whose placeholder contains the given words.</summary>
-        static void Fill(string placeholder, string text) =>
-            Find<TMP_InputField>(c => Plain(c.placeholder as TMP_Text).Contains(placeholder, StringComparison.OrdinalIgnoreCase), "field " + placeholder).text = text;
+        /// <summary>Replaces the text of the field whose placeholder contains the most leading words
+        /// ("fill Pilot name Hosty"); the words after them are the text.</summary>
+        static void Fill(string[] a) {
+            for (int n = a.Length - 1; ; n--) {
+                string placeholder = string.Join(" ", a.Take(Math.Max(n, 1)));
+                try {
+                    Find<TMP_InputField>(c => Plain(c.placeholder as TMP_Text).Contains(placeholder, StringComparison.OrdinalIgnoreCase), "field " + placeholder)
+                        .text = string.Join(" ", a.Skip(Math.Max(n, 1)));
+                    return;
+                }
+                catch (CommandError) when (n > 1) { }
+            }
+        }
 
         /// <summary>The first visible, usable control of type T that matches.</summary>
         static T Find<T>(Func<T, bool> match, string what) where T : Selectable {
