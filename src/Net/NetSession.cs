@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
@@ -42,9 +43,13 @@ namespace WWFlyers.Net
 
         void Awake() { I = this; }
 
-        void Start()
+        void Start() { if (CommandLineServer) StartCoroutine(Serve()); }
+
+        /// <summary>The dedicated server: server.cfg's settings, then hosting.</summary>
+        IEnumerator Serve()
         {
-            if (!CommandLineServer) return;
+            // One frame on, so server.cfg's friendly fire outlasts the saved preference GameUI.Start loads.
+            yield return null;
             // server.cfg in the working folder, else beside the executable
             var cfg = ServerConfig.Load(System.IO.File.Exists(ServerConfig.FileName) ? ServerConfig.FileName
                 : System.IO.Path.Combine(AppContext.BaseDirectory, ServerConfig.FileName));
