@@ -17,6 +17,8 @@ namespace WWFlyers.Tests
             Assert.Matches(@"v\d+\.\d+\.\d+  -  built \d{4}-", s);
             Assert.Contains("No controller detected", s);
             Assert.Contains("Controller: ", g.Run("pad\nwait 0.5\nscreen"));
+            // With a pad in, the menu is played with it: the D-pad moves down a button, south presses it.
+            Assert.Contains("HOST A GAME", g.Run("pad dpad/down\npad buttonSouth\nscreen"));
         }
 
         [Fact]
