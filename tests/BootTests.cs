@@ -16,7 +16,7 @@ namespace WWFlyers.Tests
                 Assert.Contains(b, s);
             Assert.Matches(@"v\d+\.\d+\.\d+  -  built \d{4}-", s);
             Assert.Contains("No controller detected", s);
-            Assert.Contains("Controller: ", g.Run("pad\nwait 0.5\nscreen"));
+            Assert.Contains("Controller: ", g.Run("pad\nscreen"));
             // With a pad in, the menu is played with it: the D-pad moves down a button, south presses it.
             Assert.Contains("HOST A GAME", g.Run("pad dpad/down\npad buttonSouth\nscreen"));
         }

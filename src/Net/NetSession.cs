@@ -230,7 +230,8 @@ namespace WWFlyers.Net
             {
                 // A server hears this when a client's port has gone; its silence drops it.
                 if (Mode == NetMode.Client)
-                    Lose(e.SocketErrorCode == SocketError.ConnectionRefused ? "The server refused the connection." : "Network error: " + e.Message);
+                    Lose(e.SocketErrorCode != SocketError.ConnectionRefused ? "Network error: " + e.Message
+                        : Connected ? "Lost the connection: the server has stopped." : "The server refused the connection.");
             }
         }
 

@@ -49,7 +49,8 @@ namespace UnityStandIn {
                     case "button": Press(Optional(a, 1), (Control<ButtonControl>(Mouse.current, Arg(a, 0) + "Button"), 1f)); break;
                     case "scroll": Press(0f, (Mouse.current.scroll.y, Number(a, 0))); break;
                     case "pad" when a.Length == 0:
-                        if (Gamepad.current == null) InputSystem.AddGamepad();
+                        // Like a real device, a new pad takes a moment to be seen by whoever looks for one.
+                        if (Gamepad.current == null) { InputSystem.AddGamepad(); wait(0.5f); }
                         break;
                     case "pad": Press(Optional(a, 1), (Control<AxisControl>(Pad(), a[0]), 1f)); break;
                     case "stick": Press(Optional(a, 2), (Pad().leftStick.x, Number(a, 0)), (Pad().leftStick.y, Number(a, 1))); break;
