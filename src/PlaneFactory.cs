@@ -11,6 +11,9 @@ namespace WWFlyers {
             new Color(0.45f, 0.42f, 0.26f), new Color(0.78f, 0.72f, 0.55f), new Color(0.62f, 0.12f, 0.1f),
             new Color(0.42f, 0.45f, 0.5f), new Color(0.3f, 0.36f, 0.2f), new Color(0.5f, 0.38f, 0.52f) };
 
+        /// <summary>The box a plane is hit in, the same for a flyable plane and a client's puppet of one.</summary>
+        public static readonly Vector3 HitBox = new Vector3(9f, 2.2f, 7f);
+
         /// <summary>The art only: fuselage, two wings, tail and a spinning propeller, nose along +z.</summary>
         public static GameObject BuildArt(PlaneDef def, int skin) {
             var root = new GameObject(def.name);
@@ -54,7 +57,7 @@ namespace WWFlyers {
             d.recId = rec.id;
             var o = go.AddComponent<Owner>();
             o.team = rec.team; o.isHuman = rec.isHuman; o.playerName = rec.name; o.rec = rec;
-            go.AddComponent<BoxCollider>().size = new Vector3(9f, 2.2f, 7f);
+            go.AddComponent<BoxCollider>().size = HitBox;
             // Added before the controller, so each frame its controls are read first.
             if (input) go.AddComponent<PlaneInput>();
             var pc = go.AddComponent<PlaneController>();

@@ -13,13 +13,5 @@ namespace WWFlyers.Net
             if (++next == 0) next = 1;
             d.netId = next;
         }
-
-        /// <summary>The live unit with this id, or null.</summary>
-        public static Damageable Find(ushort id)
-        {
-            if (id == 0) return null;
-            foreach (var d in Damageable.All) if (d != null && d.netId == id) return d;
-            return null;
-        }
     }
 }

@@ -378,7 +378,7 @@ namespace WWFlyers.Net
                 nextState = now + StateEvery;
                 var plane = mm.PlayerPlane;
                 if (plane != null)
-                    Send(Msg.PlaneState, plane.transform.position, plane.transform.rotation, plane.GetComponent<PlaneGuns>().firing);
+                    Send(Msg.PlaneState, plane.transform.position, plane.transform.rotation, mm.Local.guns.firing);
                 else if (PlayerGun.Local != null) Send(Msg.GunAim, PlayerGun.Local.Yaw, PlayerGun.Local.Pitch);
             }
             if (now >= nextKeep) { nextKeep = now + KeepEvery; Send(Msg.Hello, myName); }   // still here

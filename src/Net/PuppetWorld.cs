@@ -62,7 +62,7 @@ namespace WWFlyers.Net
             {
                 var def = PlaneCatalog.I.ForTeam(team)[art];
                 go = PlaneFactory.BuildArt(def, def.skin);
-                go.AddComponent<BoxCollider>().size = new Vector3(9f, 2.2f, 7f);
+                go.AddComponent<BoxCollider>().size = PlaneFactory.HitBox;
             }
             else if (kind == TargetKind.Tank)
                 go = UnitFactory.Make(team == Team.Allies ? cat.alliesTank : cat.centralTank, "Tank", cat.tankScale, cat.tankYaw, Vector3.zero, Quaternion.identity, team);
