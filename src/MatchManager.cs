@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -191,6 +192,7 @@ namespace WWFlyers {
             State = MatchState.Ended;
             foreach (var h in humans) h.oob = -1f;
             NextBattleIn = NetSession.I != null && NetSession.I.Mode == NetMode.Host ? NextBattleDelay : -1f;
+            ApplyCameras();
             Debug.Log("Round over: " + (winner == Team.None ? "a draw" : TeamInfo.Name(winner) + " win"));
         }
 
@@ -219,9 +221,12 @@ namespace WWFlyers {
             h.inBattle = false;
         }
 
-        /// <summary>Clears the battle (and leaves a network session) and returns to the title.</summary>
+        /// <summary>
+        /// Clears the battle (and leaves a network session) and returns to the title. The session
+        /// stops a frame later, so the menu first sees the networked game end and closes its pages.
+        /// </summary>
         public void BackToMenu() {
-            if (NetSession.I != null && NetSession.I.Mode != NetMode.Standalone) NetSession.I.Stop();
+            if (NetSession.I != null && NetSession.I.Mode != NetMode.Standalone) StartCoroutine(StopSessionNextFrame());
             Army.Stop();
             ClearPlanes();
             humans.Clear();
@@ -234,9 +239,17 @@ namespace WWFlyers {
             Cursor.visible = true;
         }
 
+        IEnumerator StopSessionNextFrame() {
+            yield return null;
+            NetSession.I.Stop();
+        }
+
+        /// <summary>Removes the planes and the bombs, shells, grenades and bullets still in the air.</summary>
         static void ClearPlanes() {
             foreach (var d in new List<Damageable>(Damageable.All))
                 if (d != null && d.kind == TargetKind.Plane) Destroy(d.gameObject);
+            foreach (var b in FindObjectsOfType<MonoBehaviour>())
+                if (b is Bomb || b is Grenade || b is Projectile) { b.gameObject.SetActive(false); Destroy(b.gameObject); }
         }
 
         // ---------------------------------------------------------------- network
@@ -364,14 +377,30 @@ namespace WWFlyers {
             if (clientUnitId != 0) Local.dmg.SetHealthFraction((float)row[6]);
         }
 
-        /// <summary>The main camera's view for the local player: chase view, gun sight or spectator.</summary>
+        /// <summary>
+        /// The main camera's view for the local player: chase view, gun sight or spectator in a live
+        /// round; once it has ended, none, with the cursor free (LateUpdate drifts the view).
+        /// </summary>
         void ApplyCameras() {
             var cam = Camera.main;
             if (cam == null) return;
-            bool fighting = Local != null && State != MatchState.Lobby && !Local.spectate;
-            cam.GetComponent<PlaneCam>().enabled = fighting && Local.role == PlayerRole.Pilot;
-            cam.GetComponent<GunnerCam>().enabled = fighting && Local.role == PlayerRole.Gunner;
-            cam.GetComponent<SpectatorCam>().enabled = Local != null && State != MatchState.Lobby && Local.spectate;
+            bool live = Local != null && State == MatchState.Playing;
+            cam.GetComponent<PlaneCam>().enabled = live && !Local.spectate && Local.role == PlayerRole.Pilot;
+            cam.GetComponent<GunnerCam>().enabled = live && !Local.spectate && Local.role == PlayerRole.Gunner;
+            cam.GetComponent<SpectatorCam>().enabled = live && Local.spectate;
+            if (State != MatchState.Ended) return;
+            Cursor.lockState = CursorLockMode.None;
+            Cursor.visible = true;
+        }
+
+        /// <summary>While the round is over the view drifts slowly across the field, circling its middle from above.</summary>
+        void LateUpdate() {
+            var cam = State == MatchState.Ended ? Camera.main : null;
+            if (cam == null) return;
+            var t = cam.transform;
+            var p = t.position + t.right * 10f * Time.deltaTime;
+            p.y = Mathf.Lerp(p.y, 120f, 0.5f * Time.deltaTime);
+            t.SetPositionAndRotation(p, Quaternion.Slerp(t.rotation, Quaternion.LookRotation(-p), Time.deltaTime));
         }
     }
 }

@@ -57,6 +57,8 @@ namespace WWFlyers.Tests
             NetCodec.Decode(ghost.Receive(ref from), out Msg answer);
             Assert.Equal(Msg.Welcome, answer);
             Assert.DoesNotContain("Ghost", g.Run("wait 11\nscreen"));
+            // leaving the lobby goes back to the title
+            Assert.Contains("[Single Player]", g.Run("click LEAVE\nscreen"));
         }
 
         [Fact]

@@ -38,6 +38,13 @@ namespace WWFlyers.Tests
             g.Run("wait 8");
             Assert.True(bomb == null);
             Assert.NotNull(Object.FindObjectOfType<Crater>());
+
+            // a bomb still falling when the player leaves does not land in the next battle
+            g.Run("key B");
+            bomb = Object.FindObjectsOfType<Bomb>().Single(b => b.owner == bay.GetComponent<Owner>());
+            g.Run("key Escape\nclick LEAVE GAME\nclick Single Player\nclick TAKE OFF\nwait 8");
+            Assert.True(bomb == null);
+            Assert.Equal(0, BattleStats.Lost[(int)Team.Allies, (int)TargetKind.Soldier] + BattleStats.Lost[(int)Team.Central, (int)TargetKind.Soldier]);
         }
 
         [Fact]
@@ -53,10 +60,18 @@ namespace WWFlyers.Tests
             Assert.Contains("Pilot shot down " + enemy.displayName, s);
             Assert.Contains("KILLS  1   SCORE  100", s);
 
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
             BattleStats.TeamScore[(int)Team.Allies] = 4000;
             Assert.Contains("VICTORY", g.Run("wait 0.1\nscreen"));
             Assert.Equal(Team.Allies, mm.Winner);
             Assert.True(MatchManager.RoundOver);
+            // the cursor is free and the view drifts away from the plane over the field
+            Assert.Equal(CursorLockMode.None, Cursor.lockState);
+            var cam = Camera.main.transform;
+            var was = cam.position;
+            g.Run("wait 3");
+            Assert.True(Vector3.Distance(was, cam.position) > 20f);
+            Assert.True(Vector3.Distance(mm.PlayerPlane.transform.position, cam.position) > 60f);
             Assert.Contains("[Single Player]", g.Run("click BACK TO MENU\nscreen"));
 
             // when the clock runs out the higher score wins; level scores are a draw

@@ -394,7 +394,8 @@ namespace WWFlyers.Net
                 ServerIsDedicated = (bool)f[1];
                 mm.ClientJoined((int)f[0], myName);
             }
-            if (!Connected) return;
+            // Once the local player has left (BackToMenu), nothing more is taken in.
+            if (!Connected || mm.Local == null) return;
             switch (type)
             {
                 case Msg.Lobby:
