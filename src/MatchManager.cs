@@ -88,11 +88,15 @@ namespace WWFlyers {
             records.Clear();
             botDownAt.Clear();
             nextRecId = 0;
-            foreach (var h in humans) { h.rec = NewRecord(h.name, h.team, true); h.diedAt = h.oob = -1f; }
+            foreach (var h in humans) {
+                h.rec = NewRecord(h.name, h.team, true);
+                h.diedAt = h.oob = -1f;
+                if (h.wantsIn) h.spectate = h.wantsIn = false;   // waited for a seat: flies this round
+            }
             foreach (var t in new[] { Team.Allies, Team.Central }) {
                 var names = t == Team.Allies ? AlliedNames : CentralNames;
                 int first = Random.Range(0, names.Length);
-                for (int i = humans.Count(h => h.team == t); i < teamSize; i++) NewRecord(names[(first + i) % names.Length], t, false);
+                for (int i = humans.Count(h => h.team == t && !h.spectate); i < teamSize; i++) NewRecord(names[(first + i) % names.Length], t, false);
             }
             Army.Begin();
             Winner = Team.None;
@@ -117,6 +121,7 @@ namespace WWFlyers {
             h.diedAt = h.oob = -1f;
             h.inBattle = true;
             h.haveState = false;
+            h.noStateSince = -1f;
             if (h.role == PlayerRole.Gunner) {
                 h.gun = Army.SpawnPlayerGun(h.team, h.rec, h.isLocal ? PlayerGun.Mode.Local : PlayerGun.Mode.Remote);
                 h.dmg = h.gun.GetComponent<Damageable>();
@@ -139,12 +144,13 @@ namespace WWFlyers {
 
         /// <summary>
         /// A plane in the air behind its own trench, heading for the enemy. Each pilot has its own
-        /// slot along the line (the sides' slots interleave), so planes never start on top of
-        /// one another or nose to nose.
+        /// slot along the line, its place among its side's pilots (the sides' slots interleave), so
+        /// planes never start on top of one another or nose to nose.
         /// </summary>
-        static GameObject SpawnPlane(PilotRecord rec, PlaneDef def, bool input) {
+        GameObject SpawnPlane(PilotRecord rec, PlaneDef def, bool input) {
             float dir = rec.team == Team.Allies ? 1f : -1f;
-            float x = (rec.id % 8 - 3.5f + (dir < 0f ? 0.5f : 0f)) * 60f;
+            int slot = records.Where(r => r.team == rec.team).ToList().IndexOf(rec);
+            float x = (slot - 3.5f + (dir < 0f ? 0.5f : 0f)) * 60f;
             var pos = new Vector3(x, 0f, BattleCatalog.I.TrenchZ(rec.team) - dir * 80f);
             pos.y = BattleCatalog.TerrainHeight(pos.x, pos.z) + Random.Range(150f, 200f);
             return PlaneFactory.Build(def, rec, pos, Quaternion.LookRotation(Vector3.forward * dir), input);
@@ -159,8 +165,13 @@ namespace WWFlyers {
             }
             if (State != MatchState.Playing) return;
             TimeLeft -= Time.deltaTime;
-            foreach (var r in records)
-                if (botDownAt.TryGetValue(r, out float down) && Time.time >= down + respawnDelay) SpawnBot(r);
+            foreach (var r in records.ToList()) {
+                if (!botDownAt.TryGetValue(r, out float down)) continue;
+                // A human waiting to fly takes the downed bot's seat; the bot is not respawned.
+                var waiting = humans.Find(h => h.wantsIn && h.team == r.team);
+                if (waiting != null) { botDownAt.Remove(r); records.Remove(r); EnterBattle(waiting); }
+                else if (Time.time >= down + respawnDelay) SpawnBot(r);
+            }
             foreach (var h in humans) {
                 if (h.spectate) continue;
                 if (h.diedAt >= 0f) {
@@ -168,7 +179,18 @@ namespace WWFlyers {
                     continue;
                 }
                 if (h.plane == null || h.dmg.Dead) continue;
-                // A remote pilot flies on its own machine: this copy eases toward the state it last sent.
+                // A remote pilot flies on its own machine: this copy eases toward the state it last sent,
+                // and is lost when that state stops coming (the plane went down there); the respawn
+                // counts from then.
+                if (!h.isLocal) {
+                    if (h.noStateSince < 0f) h.noStateSince = Time.time;
+                    else if (Time.time >= h.noStateSince + StateLostAfter) {
+                        float lostAt = h.noStateSince;
+                        h.dmg.Die();
+                        h.diedAt = lostAt;
+                        continue;
+                    }
+                }
                 if (!h.isLocal && h.haveState) {
                     float k = 1f - Mathf.Exp(-10f * Time.deltaTime);
                     h.plane.transform.SetPositionAndRotation(Vector3.Lerp(h.plane.transform.position, h.tgtPos, k),
@@ -256,6 +278,8 @@ namespace WWFlyers {
 
         /// <summary>Seconds from a networked round's end to the next one.</summary>
         const float NextBattleDelay = 10f;
+        /// <summary>Seconds without a remote pilot's state before the server counts its plane lost.</summary>
+        const float StateLostAfter = 1.5f;
         int nextHumanId;
         /// <summary>A client's own plane or gun: the server's netId it was built for (0 = none).</summary>
         ushort clientUnitId;
@@ -282,11 +306,19 @@ namespace WWFlyers {
             return h;
         }
 
+        /// <summary>A human left the game; a seat it held in the round goes back to a bot.</summary>
         public void RemoveHuman(Human h) {
+            bool seated = State == MatchState.Playing && (h.inBattle || h.diedAt >= 0f);
             Withdraw(h);
             humans.Remove(h);
             records.Remove(h.rec);
+            if (!seated) return;
+            var names = h.team == Team.Allies ? AlliedNames : CentralNames;
+            SpawnBot(NewRecord(names.FirstOrDefault(n => records.All(r => r.name != n)) ?? names[0], h.team, false));
         }
+
+        /// <summary>Bots and humans holding a seat on a side: flying, manning a gun, or waiting to respawn.</summary>
+        int Seated(Team t) => records.Count(r => r.team == t && !r.isHuman) + humans.Count(h => h.team == t && (h.inBattle || h.diedAt >= 0f));
 
         /// <summary>
         /// A human's side, plane, role and spectating; one in the battle is sent in again with the change
@@ -303,9 +335,14 @@ namespace WWFlyers {
             return true;
         }
 
-        /// <summary>A human asks into the running round with its last choice.</summary>
+        /// <summary>
+        /// A human asks into the running round with its last choice; while its side is full it
+        /// waits for the seat of the next bot of that side that goes down.
+        /// </summary>
         public void EnterBattle(Human h) {
             if (State != MatchState.Playing || h.inBattle || h.diedAt >= 0f) return;
+            h.wantsIn = Seated(h.team) >= teamSize;
+            if (h.wantsIn) return;
             h.spectate = false;
             Deploy(h);
             if (h.isLocal) ApplyCameras();

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using UnityEngine;
 using WWFlyers.Net;
 using Xunit;
@@ -61,6 +63,71 @@ namespace WWFlyers.Tests
             Assert.Contains("[Single Player]", g.Run("click LEAVE\nscreen"));
         }
 
+        /// <summary>Steps the in-process game at about real time until done holds; false when the time runs out first.</summary>
+        static bool RunUntil(TestGame g, float seconds, System.Func<bool> done)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (watch.Elapsed.TotalSeconds > seconds) return false;
+                g.Run("wait 0.05");
+                Thread.Sleep(40);
+            }
+            return true;
+        }
+
+        [Fact]
+        public void AClientsPlaneThatDiesOnTheClientFliesAgainAfterTheDelay()
+        {
+            using var host = new PlayerProcess(null, "-uipage", "host");
+            host.Send("click OPEN LOBBY");
+            Assert.True(host.WaitForOutput("Listening on UDP port 7778", 20));
+            using var g = new TestGame();
+            var mm = MatchManager.I;
+            g.Run("click Join Game\nfill host:port 127.0.0.1\nclick CONNECT");
+            Assert.True(RunUntil(g, 10, () => NetSession.I.Connected));
+            host.Send("click START MATCH");
+            Assert.True(RunUntil(g, 10, () => mm.PlayerPlane != null));
+            var first = mm.PlayerPlane;
+            RunUntil(g, 1, () => false);
+            first.GetComponent<Damageable>().Die();
+            var watch = Stopwatch.StartNew();
+            Assert.True(RunUntil(g, 10, () => mm.PlayerPlane != null && mm.PlayerPlane != first));
+            Assert.InRange(watch.Elapsed.TotalSeconds, mm.respawnDelay - 0.5, mm.respawnDelay + 1);
+            Assert.Contains("HULL  100%", g.Screen());
+        }
+
+        [Fact]
+        public void AHumanWhoEntersAFullSideWaitsForADownedBotsSeatAndGivesItBackOnLeaving()
+        {
+            using var g = new TestGame();
+            g.Run("click Host Game\nclick OPEN LOBBY\nclick START MATCH\nwait 0.5");
+            var mm = MatchManager.I;
+            using var ghost = new UdpClient();
+            ghost.Connect(IPAddress.Loopback, NetSession.Port);
+            void Send(Msg type, params object[] fields) { byte[] data = NetCodec.Encode(type, fields); ghost.Send(data, data.Length); }
+            int CentralPlanes() => Damageable.All.Count(d => d.kind == TargetKind.Plane && d.team == Team.Central && !d.Dead);
+            Send(Msg.Hello, "Ghost");
+            Send(Msg.Choice, (byte)Team.Central, (byte)0, false, (byte)PlayerRole.Pilot);
+            Send(Msg.Enter);
+            g.Run("wait 0.5");
+            var ghostHuman = mm.AllHumans().Single(h => h.name == "Ghost");
+            Assert.Null(ghostHuman.plane);
+            Assert.Equal(6, CentralPlanes());
+
+            var bot = Damageable.All.First(d => d.kind == TargetKind.Plane && d.team == Team.Central && !d.GetComponent<Owner>().isHuman);
+            bot.Die();
+            g.Run("wait 0.1");
+            Assert.NotNull(ghostHuman.plane);
+            Assert.Equal(6, CentralPlanes());
+            Assert.Equal(6, mm.Records.Count(r => r.team == Team.Central));
+
+            Send(Msg.Bye);
+            g.Run("wait 0.5");
+            Assert.Equal(6, CentralPlanes());
+            Assert.Equal(6, mm.Records.Count(r => r.team == Team.Central && !r.isHuman));
+        }
+
         [Fact]
         public void EveryMessageKindRoundTrips()
         {
@@ -73,7 +140,7 @@ namespace WWFlyers.Tests
                 [Msg.Lobby] = new object[] { new List<object[]> { new object[] { "Hosty", true, false, (byte)1, (byte)0 }, new object[] { "Ace", false, true, (byte)2, (byte)1 } } },
                 [Msg.Choice] = new object[] { (byte)2, (byte)1, false, (byte)1 },
                 [Msg.Enter] = new object[0],
-                [Msg.PlaneState] = new object[] { v, q, true },
+                [Msg.PlaneState] = new object[] { v, q, true, (ushort)9 },
                 [Msg.GunAim] = new object[] { 91.5f, 40f },
                 [Msg.GunFire] = new object[0],
                 [Msg.Bomb] = new object[0],

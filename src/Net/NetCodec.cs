@@ -23,7 +23,7 @@ namespace WWFlyers.Net
             "*sBBbb",                   // Lobby: name, host, spectate, team, role
             "bbBb",                     // Choice: team, plane, spectate, role
             "",                         // Enter
-            "vqB",                      // PlaneState: position, rotation, firing
+            "vqBh",                     // PlaneState: position, rotation, firing, the plane's netId
             "ff",                       // GunAim: yaw, pitch
             "",                         // GunFire
             "",                         // Bomb

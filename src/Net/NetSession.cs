@@ -299,6 +299,8 @@ namespace WWFlyers.Net
                     break;
                 case Msg.Enter: mm.EnterBattle(h); PushLobby(); break;
                 case Msg.PlaneState:
+                    // A state sent from a plane the server no longer has (before a respawn or a new round) is dropped.
+                    if (h.dmg == null || (ushort)f[3] != h.dmg.netId) break;
                     h.tgtPos = (Vector3)f[0];
                     h.tgtRot = (Quaternion)f[1];
                     h.haveState = true;
@@ -378,7 +380,7 @@ namespace WWFlyers.Net
                 nextState = now + StateEvery;
                 var plane = mm.PlayerPlane;
                 if (plane != null)
-                    Send(Msg.PlaneState, plane.transform.position, plane.transform.rotation, mm.Local.guns.firing);
+                    Send(Msg.PlaneState, plane.transform.position, plane.transform.rotation, mm.Local.guns.firing, mm.Local.dmg.netId);
                 else if (PlayerGun.Local != null) Send(Msg.GunAim, PlayerGun.Local.Yaw, PlayerGun.Local.Pitch);
             }
             if (now >= nextKeep) { nextKeep = now + KeepEvery; Send(Msg.Hello, myName); }   // still here

@@ -77,6 +77,8 @@ namespace WWFlyers.Net
             d.maxHealth = PuppetHealth;
             d.displayName = name;
             d.recId = recId;
+            // Damaged planes, tanks and guns smoke and burn as the server's do.
+            if (kind == TargetKind.Plane || kind == TargetKind.Tank || kind == TargetKind.Gun) DamageSmoke.AddTo(go, kind);
             return d;
         }
 
