@@ -7,7 +7,7 @@ using Xunit;
 
 namespace WWFlyers.Tests
 {
-    /// <summary>Issue 7: the dedicated server and its server.cfg.</summary>
+    /// <summary>The dedicated server and its server.cfg.</summary>
     public class ServerTests
     {
         [Fact]
@@ -21,11 +21,12 @@ namespace WWFlyers.Tests
                 Assert.True(server.WaitForOutput("Round started", 20));
                 Assert.Contains("Listening on UDP port 7778", server.Output);
                 using var client = new PlayerProcess(null, "-join", "127.0.0.1", "-name", "Solo", "-autoenter", "-team", "axis");
-                Assert.Contains("AXIS 0", client.ScreenWith("SPEED", 20));
-                Assert.Contains("Solo joined", server.Output);
                 Assert.Matches("VICTORY|DEFEAT|STALEMATE", client.ScreenWith("Next battle in", 25));
+                Assert.Contains("Solo joined", server.Output);
                 Assert.True(server.WaitForOutput("Round over: ", 5));
-                Assert.Contains("AXIS", client.ScreenWith("Next battle", 25, absent: true));
+                // a side full of bots takes the client in at the latest from the next round on
+                client.ScreenWith("Next battle", 25, absent: true);
+                Assert.Contains("AXIS 0", client.ScreenWith("SPEED", 5));
                 Assert.Equal(2, Regex.Matches(server.Output, "Round started").Count);
             }
             finally { Directory.Delete(dir, true); }
