@@ -2,7 +2,7 @@ using Xunit;
 
 namespace WWFlyers.Tests
 {
-    /// <summary>Issue 2: the game boots to its title, the help card and the options page.</summary>
+    /// <summary>The game boots to its title, the help card and the options page.</summary>
     public class BootTests
     {
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace WWFlyers.Tests
 {
-    /// <summary>Issue 5: the chat box and the bots' banter in single player.</summary>
+    /// <summary>The chat box and the bots' banter in single player.</summary>
     public class ChatTests
     {
         static string Fly(TestGame g)

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace WWFlyers.Tests
 {
-    /// <summary>Issue 4: single player as a cannon gunner, spectating, and the pause menu.</summary>
+    /// <summary>Single player as a cannon gunner, spectating, and the pause menu.</summary>
     public class GunnerTests
     {
         const string ManTheCannon = "click Single Player\nclick CANNON GUNNER\nclick MAN THE CANNON\nwait 2\nscreen";

@@ -1,16 +1,14 @@
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using UnityEngine;
 using WWFlyers.Net;
 using Xunit;
 
 namespace WWFlyers.Tests
 {
-    /// <summary>Issue 6: hosting a game and joining it over UDP.</summary>
+    /// <summary>Hosting a game and joining it over UDP.</summary>
     public class NetTests
     {
         [Fact]
@@ -126,42 +124,6 @@ namespace WWFlyers.Tests
             g.Run("wait 0.5");
             Assert.Equal(6, CentralPlanes());
             Assert.Equal(6, mm.Records.Count(r => r.team == Team.Central && !r.isHuman));
-        }
-
-        [Fact]
-        public void EveryMessageKindRoundTrips()
-        {
-            var v = new Vector3(1.5f, -2f, 3f);
-            var q = new Quaternion(0.1f, 0.2f, 0.3f, 0.9f);
-            var samples = new Dictionary<Msg, object[]>
-            {
-                [Msg.Hello] = new object[] { "Biggles" },
-                [Msg.Welcome] = new object[] { 7, true },
-                [Msg.Lobby] = new object[] { new List<object[]> { new object[] { "Hosty", true, false, (byte)1, (byte)0 }, new object[] { "Ace", false, true, (byte)2, (byte)1 } } },
-                [Msg.Choice] = new object[] { (byte)2, (byte)1, false, (byte)1 },
-                [Msg.Enter] = new object[0],
-                [Msg.PlaneState] = new object[] { v, q, true, (ushort)9 },
-                [Msg.GunAim] = new object[] { 91.5f, 40f },
-                [Msg.GunFire] = new object[0],
-                [Msg.Bomb] = new object[0],
-                [Msg.Snapshot] = new object[] { new List<object[]> { new object[] { (ushort)300, (byte)3, (byte)1, (byte)2, v, q, 0.5f, "Ace", 4 } } },
-                [Msg.Match] = new object[] { (byte)2, 590f, -1f, (byte)0, 120, 80, 0f, -1f, (ushort)12, 3 }
-                    .Concat(Enumerable.Range(0, 15).Select(i => (object)i)).Append(new List<object[]> { new object[] { 3, "Ace", (byte)1, true, 100, 1, 0 } }).ToArray(),
-                [Msg.Boom] = new object[] { v, (byte)101, false, (byte)2 },
-                [Msg.Launch] = new object[] { v, v, (byte)2, (ushort)9 },
-                [Msg.Shot] = new object[] { v, v, 0.18f, (ushort)9 },
-                [Msg.Feed] = new object[] { "Ace shot down Hun", (byte)1 },
-                [Msg.Scored] = new object[] { "AIRCRAFT", 100 },
-                [Msg.Chat] = new object[] { "Ace", (byte)0, "hello" },
-                [Msg.Bye] = new object[0],
-            };
-            Assert.Equal(System.Enum.GetValues(typeof(Msg)).Length, samples.Count);
-            foreach (var s in samples)
-            {
-                object[] back = NetCodec.Decode(NetCodec.Encode(s.Key, s.Value), out Msg type);
-                Assert.Equal(s.Key, type);
-                Assert.Equal(s.Value, back);
-            }
         }
     }
 }

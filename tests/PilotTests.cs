@@ -4,7 +4,7 @@ using Xunit;
 
 namespace WWFlyers.Tests
 {
-    /// <summary>Issue 3: single player as a pilot, a whole battle.</summary>
+    /// <summary>Single player as a pilot, a whole battle.</summary>
     public class PilotTests
     {
         static Damageable Enemy() => Damageable.All.First(d => d.kind == TargetKind.Plane && d.team == Team.Central && !d.Dead);

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace WWFlyers.Tests
 {
-    /// <summary>Issue 8: the update check against an update server on this machine.</summary>
+    /// <summary>The update check against an update server on this machine.</summary>
     public class UpdateTests
     {
         /// <summary>Serves one latest.json on 127.0.0.1 and points the update URL at it while alive.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the Unity player's console: the commands of DESIGN.md §3 and the screen print.
+// Stand-in for the Unity player's console: the commands the player reads from standard input, and the screen print.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
