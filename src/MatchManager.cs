@@ -190,11 +190,11 @@ namespace WWFlyers {
                         h.diedAt = lostAt;
                         continue;
                     }
-                }
-                if (!h.isLocal && h.haveState) {
-                    float k = 1f - Mathf.Exp(-10f * Time.deltaTime);
-                    h.plane.transform.SetPositionAndRotation(Vector3.Lerp(h.plane.transform.position, h.tgtPos, k),
-                        Quaternion.Slerp(h.plane.transform.rotation, h.tgtRot, k));
+                    if (h.haveState) {
+                        float k = 1f - Mathf.Exp(-10f * Time.deltaTime);
+                        h.plane.transform.SetPositionAndRotation(Vector3.Lerp(h.plane.transform.position, h.tgtPos, k),
+                            Quaternion.Slerp(h.plane.transform.rotation, h.tgtRot, k));
+                    }
                 }
                 // Out of the battle area a human has a few seconds to turn back.
                 var p = h.plane.transform.position;
