@@ -513,7 +513,7 @@ namespace WWFlyers
             // Searches back from the character just before the caret, so "@" must be inside the
             // current text.
             int at = composing.LastIndexOf('@', Mathf.Max(0, caret - 1));
-            if (at < 0 || at > caret) return;
+            if (at < 0 || at >= caret) return;
             // The text between @ and the caret is the prefix, fixed on the first Tab; later Tabs
             // keep the same prefix even though the line now holds a full name.
             string f = composing.Substring(at + 1, caret - at - 1);

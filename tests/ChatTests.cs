@@ -37,6 +37,13 @@ namespace WWFlyers.Tests
             Assert.Contains("Say: ", back);
             Assert.DoesNotContain("Say: first line", back);
             Assert.Contains("Say: @" + bot + " ", g.Run("type @" + bot.Substring(0, 4) + "\nkey Tab\nscreen"));
+            // with the caret before the @ there is nothing to complete
+            var log = new System.IO.StringWriter();
+            var was = Host.Log;
+            Host.Log = log;
+            try { Assert.Contains("Say: |@" + bot + " ", g.Run("key Home\nkey Tab\nscreen")); }
+            finally { Host.Log = was; }
+            Assert.DoesNotContain("Exception", log.ToString());
             string closed = g.Run("key Escape\nscreen");
             Assert.DoesNotContain("Say:", closed);
             Assert.DoesNotContain("Pilot: @", closed);
