@@ -25,6 +25,8 @@ namespace WWFlyers
         void OnEnable()
         {
             Following = null;
+            // A plane followed when the camera was turned off is not a lost plane to replace.
+            hadFollow = false;
             focus = new(0, 60, 0);
             // The camera keeps its current heading, so enabling it does not snap the view around.
             yaw = transform.eulerAngles.y; pitch = 28; dist = 320;

@@ -44,6 +44,13 @@ namespace WWFlyers.Tests
             Assert.True(mm.PlayerPlane != null);
             Assert.Contains("SPEED", s);
             Assert.DoesNotContain("SPECTATING", s);
+
+            // a view still following a plane when the round ended flies free when spectating again
+            g.Run("key Escape\nclick SPECTATE\nkey F");
+            BattleStats.TeamScore[(int)Team.Allies] = 4000;
+            s = g.Run("wait 0.1\nclick BACK TO MENU\nclick Single Player\nclick TAKE OFF\nwait 0.5\nkey Escape\nclick SPECTATE\nwait 0.2\nscreen");
+            Assert.Contains("SPECTATING", s);
+            Assert.DoesNotContain("FOLLOWING", s);
         }
 
         [Fact]
