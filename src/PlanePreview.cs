@@ -65,6 +65,8 @@ namespace WWFlyers
                 Texture.Release();
                 Destroy(Texture);
             }
+            // The model has no parent, so it is not destroyed with this object.
+            if (model != null) Destroy(model);
         }
 
         public void ShowCannon(Team team)
