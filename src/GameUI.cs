@@ -80,7 +80,7 @@ namespace WWFlyers
         RectTransform pauseWindow;
         GameObject ffCheckObj;
         readonly List<System.Action> pauseChecks = new List<System.Action>();
-        const string PauseHintWalk = "You are spectating - click ENTER GAME to play, or ESC to keep watching";
+        const string PauseHintSpectating = "You are spectating - click ENTER GAME to play, or ESC to keep watching";
         bool menuPause;   // opened the in-game options (no battle running)
 
         // scoreboard pages
@@ -101,7 +101,7 @@ namespace WWFlyers
         {
             public string text;
             public Team team;
-            public float t;
+            public float time;
         }
 
         void Start()
@@ -176,7 +176,7 @@ namespace WWFlyers
         /// The feed keeps at most the 6 newest lines. Update also drops lines older than 7 s, so
         /// either limit can remove a line.
         /// </summary>
-        void OnFeed(string msg, Team t) { feed.Add(new FeedLine { text = msg, team = t, t = Time.time }); if (feed.Count > 6) feed.RemoveAt(0); }
+        void OnFeed(string msg, Team t) { feed.Add(new FeedLine { text = msg, team = t, time = Time.time }); if (feed.Count > 6) feed.RemoveAt(0); }
         void OnLocalScored(string label, int pts)
         {
             // Hits with the same label within 1.4 s of the last one stack into one pop-up. For
@@ -324,7 +324,7 @@ namespace WWFlyers
             if (addr.Length == 0) addr = "127.0.0.1";
             PlayerPrefs.SetString("ww_ip", addr);
 
-            ushort port = 7778;
+            ushort port = NetSession.Port;
             // Only a trailing :port is split off, and only if it parses as a ushort. "host:8000"
             // gives port 8000, "host:99999" keeps the whole text as the address with port 7778. A
             // leading colon (index 0) is never treated as a port.
@@ -488,7 +488,7 @@ namespace WWFlyers
             // watched the last round starts the next one still watching, but a mid-battle pick
             // never defaults to spectate.
             selSpectate = net && carrySpectate && MatchManager.I.State == MatchState.Lobby;
-            selTeam = MatchManager.I.Local != null ? (Team)MatchManager.I.Local.team : Team.Allies;
+            selTeam = MatchManager.I.Local != null ? MatchManager.I.Local.team : Team.Allies;
             selPlane = 0;
             RebuildPlanes();
             RefreshPlayers();
@@ -747,7 +747,7 @@ namespace WWFlyers
                 .MakeButton("QUIT TO DESKTOP", 24, () => Application.Quit());
 
             pauseHint = w.Box("Hint", top, new Vector2(0, -382), new Vector2(720, 36))
-                .Label(PauseHintWalk, 22, new Color(0.78f, 0.8f, 0.86f), TextAlignmentOptions.Center);
+                .Label(PauseHintSpectating, 22, new Color(0.78f, 0.8f, 0.86f), TextAlignmentOptions.Center);
 
             // sound and music volume
             sfxPct = w.Box("SndL", top, new Vector2(-185, -434), new Vector2(330, 34))
@@ -886,17 +886,17 @@ namespace WWFlyers
             pauseRoot.SetActive(true);
             RefreshAudioTexts();
             enterGameBtn.gameObject.SetActive(true);
-            bool walking = mm.IsSpectating;
+            bool spectating = mm.IsSpectating;
             bool live = mm.State == MatchState.Playing;
             var net = NetSession.I != null ? NetSession.I.Mode : NetMode.Standalone;
             // Enter only does anything from spectating in a live round, hiding it read as broken
-            enterGameBtn.interactable = walking && live;
-            WWTheme.SetButtonColor(enterGameBtn, walking && live ? new Color(0.82f, 0.7f, 0.3f) : new Color(0.42f, 0.38f, 0.3f, 0.9f));
-            pauseSpecBtn.gameObject.SetActive(!walking && live);
+            enterGameBtn.interactable = spectating && live;
+            WWTheme.SetButtonColor(enterGameBtn, spectating && live ? new Color(0.82f, 0.7f, 0.3f) : new Color(0.42f, 0.38f, 0.3f, 0.9f));
+            pauseSpecBtn.gameObject.SetActive(!spectating && live);
             // leaving keeps its slot on screen, moved to the middle only when there is no button beside it
             var leaveRect = (RectTransform)pauseLeaveBtn.transform.parent;
-            leaveRect.anchoredPosition = new Vector2(walking || !live ? 0 : -150, leaveRect.anchoredPosition.y);
-            pauseHint.gameObject.SetActive(walking && live);
+            leaveRect.anchoredPosition = new Vector2(spectating || !live ? 0 : -150, leaveRect.anchoredPosition.y);
+            pauseHint.gameObject.SetActive(spectating && live);
             ffCheckObj.SetActive(net == NetMode.Standalone || net == NetMode.Host);
             Cursor.lockState = CursorLockMode.None;
             Cursor.visible = true;
@@ -1033,9 +1033,9 @@ namespace WWFlyers
             if (Time.unscaledTime < padTextAt) return;   // rescan twice a second, not every frame
             padTextAt = Time.unscaledTime + 0.5f;
             var found = new List<string>();
-            foreach (var d in UnityEngine.InputSystem.InputSystem.devices)
-                if (d is UnityEngine.InputSystem.Gamepad || d is UnityEngine.InputSystem.Joystick)
-                    found.Add(d.displayName + (d is UnityEngine.InputSystem.Gamepad ? "" : " (joystick)"));
+            foreach (var d in InputSystem.devices)
+                if (d is Gamepad || d is Joystick)
+                    found.Add(d.displayName + (d is Gamepad ? "" : " (joystick)"));
             controllerText.text = found.Count > 0
                 ? "Controller: " + string.Join(", ", found) + "   -   fly with the left stick, Start = menu"
                 : "No controller detected. Xbox, PlayStation, Switch Pro and most USB pads work: plug in, then move a stick or press a button.";
@@ -1067,7 +1067,7 @@ namespace WWFlyers
         /// <summary>Turn the canvas down on narrow windows so nothing reaches off the side.</summary>
         void FitScaler()
         {
-            var scaler = canvas != null ? canvas.GetComponent<UnityEngine.UI.CanvasScaler>() : null;
+            var scaler = canvas != null ? canvas.GetComponent<CanvasScaler>() : null;
             if (scaler != null)
                 scaler.matchWidthOrHeight = (float)Screen.width / Mathf.Max(1, Screen.height) < 1.7778f ? 0f : 1f;
         }
@@ -1174,8 +1174,7 @@ namespace WWFlyers
             }
 
             // scoreboard on tab, Tab is ignored while typing a message
-            var tabKeyboard = Keyboard.current;
-            bool tab = tabKeyboard != null && tabKeyboard.tabKey.isPressed && !ChatBox.IsComposing;
+            bool tab = keys != null && keys.tabKey.isPressed && !ChatBox.IsComposing;
             // Tab is held, not toggled: the board shows only while the key is down, and only in a
             // live round, not after it has ended.
             scoreRoot.SetActive(tab && mm.State == MatchState.Playing);
@@ -1185,12 +1184,12 @@ namespace WWFlyers
             // target is dropped, else the pause page opens
             if ((keys != null && keys.escapeKey.wasPressedThisFrame) || PadInput.StartPressed())
             {
-                var cam0 = Camera.main != null ? Camera.main.GetComponent<SpectatorCam>() : null;
+                var spectatorCam = Camera.main != null ? Camera.main.GetComponent<SpectatorCam>() : null;
                 // a message box might take this press, try it first
                 if (ChatBox.IsComposing || ChatBox.EscapeConsumedFrame == Time.frameCount) { /* box handled it */ }
                 else if (HelpCard.IsOpen || HelpCard.EscapeConsumedFrame == Time.frameCount) { /* help handled it */ }
                 else if (PauseOpen) ClosePause();
-                else if (mm.IsSpectating && cam0 != null && cam0.Following != null) cam0.Unfollow();
+                else if (mm.IsSpectating && spectatorCam != null && spectatorCam.Following != null) spectatorCam.Unfollow();
                 else OpenPause();
             }
 
@@ -1209,13 +1208,13 @@ namespace WWFlyers
                 "     <color=#" + ColorUtility.ToHtmlStringRGB(WWTheme.Rel(enemySide, view)) + ">" +
                 mm.TeamScore(enemySide) + " " + theirs + "</color>";
 
-            bool walking = mm.IsSpectating;
+            bool spectating = mm.IsSpectating;
             bool gun = mm.IsGunner;
-            flightPanel.gameObject.SetActive(!walking && !gun);
+            flightPanel.gameObject.SetActive(!spectating && !gun);
             // spectating readout in place of the hint line
             var camSpec = Camera.main != null ? Camera.main.GetComponent<SpectatorCam>() : null;
-            var target = walking && camSpec != null ? camSpec.Following : null;
-            if (!walking) { specText.text = ""; followText.text = ""; }
+            var target = spectating && camSpec != null ? camSpec.Following : null;
+            if (!spectating) { specText.text = ""; followText.text = ""; }
             else
             {
                 string head = target != null
@@ -1241,12 +1240,12 @@ namespace WWFlyers
                 }
                 else followText.text = "";
             }
-            hintText.text = (walking || gun) ? "" : FlyHint;
+            hintText.text = (spectating || gun) ? "" : FlyHint;
 
             var plane = mm.PlayerPlane;
             // Instruments and the sight show only for a living plane the player is flying, not for
             // spectators or gunners.
-            if (!walking && plane != null && !plane.GetComponent<Damageable>().Dead)
+            if (!spectating && plane != null && !plane.GetComponent<Damageable>().Dead)
             {
                 var pc = plane.GetComponent<PlaneController>();
                 var bb = plane.GetComponent<BombBay>();
@@ -1273,14 +1272,14 @@ namespace WWFlyers
             else
             {
                 crosshair.gameObject.SetActive(false);
-                if (mm.State == MatchState.Playing && !walking && !gun)
+                if (mm.State == MatchState.Playing && !spectating && !gun)
                     centreText.text = "SHOT DOWN\n<size=36>Respawning in " + Mathf.CeilToInt(mm.RespawnIn) + "</size>";
                 else centreText.text = "";
             }
 
             // kill feed
             var sb = new System.Text.StringBuilder();
-            feed.RemoveAll(f => Time.time - f.t > 7f);
+            feed.RemoveAll(f => Time.time - f.time > 7f);
             foreach (var f in feed)
                 sb.AppendLine("<color=#" + ColorUtility.ToHtmlStringRGB(WWTheme.Rel(f.team, view)) + ">" + f.text + "</color>");
             feedText.text = sb.ToString();
