@@ -123,20 +123,20 @@ namespace WWFlyers
         {
             if (Keyboard.current != null) Keyboard.current.onTextInput += OnText;
             NetSession.ChatReceived += OnChatMsg;
-            UnityEngine.InputSystem.InputSystem.onDeviceChange += OnDeviceChange;
+            InputSystem.onDeviceChange += OnDeviceChange;
         }
 
         void OnDisable()
         {
             if (Keyboard.current != null) Keyboard.current.onTextInput -= OnText;
             NetSession.ChatReceived -= OnChatMsg;
-            UnityEngine.InputSystem.InputSystem.onDeviceChange -= OnDeviceChange;
+            InputSystem.onDeviceChange -= OnDeviceChange;
             IsComposing = false;
         }
 
-        void OnDeviceChange(UnityEngine.InputSystem.InputDevice d, UnityEngine.InputSystem.InputDeviceChange c)
+        void OnDeviceChange(InputDevice d, InputDeviceChange c)
         {
-            if (d is Keyboard && c == UnityEngine.InputSystem.InputDeviceChange.Added)
+            if (d is Keyboard && c == InputDeviceChange.Added)
                 ((Keyboard)d).onTextInput += OnText;
         }
 
@@ -390,16 +390,16 @@ namespace WWFlyers
             }
 
             // While Ctrl is held, arrows jump by word and any queued typed characters are dropped.
-            bool word = Held(InputKey.LeftCtrl) || Held(InputKey.RightCtrl);
+            bool ctrl = Held(InputKey.LeftCtrl) || Held(InputKey.RightCtrl);
 
             if (Repeat(InputKey.LeftArrow))
             {
-                caret = word ? WordLeft(caret) : Mathf.Max(0, caret - 1);
+                caret = ctrl ? WordLeft(caret) : Mathf.Max(0, caret - 1);
                 ResetCompletion();
             }
             if (Repeat(InputKey.RightArrow))
             {
-                caret = word ? WordRight(caret) : Mathf.Min(composing.Length, caret + 1);
+                caret = ctrl ? WordRight(caret) : Mathf.Min(composing.Length, caret + 1);
                 ResetCompletion();
             }
             if (Pressed(InputKey.Home)) { caret = 0; ResetCompletion(); }
@@ -426,7 +426,7 @@ namespace WWFlyers
 
             // Line breaks in the clipboard become spaces so a paste stays one line. typed is
             // cleared so the V isn't inserted as well.
-            if (word && Pressed(InputKey.V)) { Insert((GUIUtility.systemCopyBuffer ?? "").Replace("\r", " ").Replace("\n", " ")); typed.Clear(); }
+            if (ctrl && Pressed(InputKey.V)) { Insert((GUIUtility.systemCopyBuffer ?? "").Replace("\r", " ").Replace("\n", " ")); typed.Clear(); }
             if (Pressed(InputKey.Tab)) CompleteMention();
 
             // Backspace deletes before the caret, and repeats while held.
@@ -438,7 +438,7 @@ namespace WWFlyers
                 // Text-callback control characters are dropped here because Backspace, Tab and
                 // Enter are already handled by polling above.
                 if (c == '\b' || c == '\t' || c == '\n' || c == '\r' || char.IsControl(c)) continue;
-                if (word) continue; // ctrl+V arrives as a control character; don't also type it
+                if (ctrl) continue; // ctrl+V arrives as a control character; don't also type it
                 Insert(c.ToString());
             }
 
@@ -516,8 +516,8 @@ namespace WWFlyers
             if (at < 0 || at >= caret) return;
             // The text between @ and the caret is the prefix, fixed on the first Tab; later Tabs
             // keep the same prefix even though the line now holds a full name.
-            string f = composing.Substring(at + 1, caret - at - 1);
-            if (completionToken == null) { completionToken = f; completionIndex = 0; }
+            string prefix = composing.Substring(at + 1, caret - at - 1);
+            if (completionToken == null) { completionToken = prefix; completionIndex = 0; }
             else completionIndex++;
 
             var matches = new List<string>();
