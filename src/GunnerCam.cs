@@ -40,7 +40,7 @@ namespace WWFlyers
         private float sYaw, sPitch, sFov = 20f;
         private float scoutRange = -1f;
         private float scoutBearing;
-        private Camera cam0;
+        private Camera ownCam;
         private Texture2D black;
         private float flash;
         private float normalFov = 60f;
@@ -84,10 +84,10 @@ namespace WWFlyers
             // The static PlayerGun.Scouting flag is set together with the local flag so the gun
             // knows when the binoculars own the input.
             scouting = PlayerGun.Scouting = on;
-            if (cam0 == null) cam0 = GetComponent<Camera>();
+            if (ownCam == null) ownCam = GetComponent<Camera>();
             if (on)
             {
-                if (cam0 != null && !fovInit) { normalFov = cam0.fieldOfView; fovInit = true; aimFov = normalFov; }
+                if (ownCam != null && !fovInit) { normalFov = ownCam.fieldOfView; fovInit = true; aimFov = normalFov; }
                 // The binoculars open looking along the gun's yaw, level, at 20° (3x). Range and
                 // trim are cleared each time.
                 sYaw = gun != null ? gun.Yaw : transform.eulerAngles.y;
@@ -97,7 +97,7 @@ namespace WWFlyers
                 trim = 0;
                 if (arc != null) arc.enabled = false;
             }
-            else if (cam0 != null) cam0.fieldOfView = normalFov;
+            else if (ownCam != null) ownCam.fieldOfView = normalFov;
         }
 
         // Range finder looking out: where that ray comes to rest, or -1 if nothing within 3 km.
@@ -130,8 +130,8 @@ namespace WWFlyers
         // sight doesn't demand an exact lineup.
         private Damageable PickUnit(Vector3 origin, Vector3 dir, float fov, PlayerGun gun)
         {
-            var sel = gun.GetComponent<Damageable>();
-            Team our = sel != null ? sel.team : Team.Neutral;
+            var gunUnit = gun.GetComponent<Damageable>();
+            Team our = gunUnit != null ? gunUnit.team : Team.Neutral;
             // The spread is the tangent of 5% of the field of view, held between 0.12° and 1°. At
             // 20° FOV that is 1°, about 17.5 m of spread per km along the line.
             float spread = Mathf.Tan(Mathf.Clamp(fov * 0.05f, 0.12f, 1f) * Mathf.Deg2Rad);
@@ -241,11 +241,11 @@ namespace WWFlyers
                     float fine = key != null && key.leftShiftKey.isPressed ? 0.3f : 1f;
                     if (key != null)
                     {
-                        float th = key.leftShiftKey.isPressed ? 5f : 25f;
+                        float trimStep = key.leftShiftKey.isPressed ? 5f : 25f;
                         // Trim moves in steps of 25, or 5 with Shift held, and stays within ±400.
                         // The display shows it in metres.
-                        if (key.qKey.wasPressedThisFrame) trim = Mathf.Max(-400f, trim - th);
-                        if (key.eKey.wasPressedThisFrame) trim = Mathf.Min(400f, trim + th);
+                        if (key.qKey.wasPressedThisFrame) trim = Mathf.Max(-400f, trim - trimStep);
+                        if (key.eKey.wasPressedThisFrame) trim = Mathf.Min(400f, trim + trimStep);
                         if (key.rKey.wasPressedThisFrame) trim = 0f;
                         sYaw += (((key.dKey.isPressed || key.rightArrowKey.isPressed) ? 1 : 0)
                                - ((key.aKey.isPressed || key.leftArrowKey.isPressed) ? 1 : 0)) * 14f * senseF * fine * dt;
@@ -261,9 +261,8 @@ namespace WWFlyers
                              + (key != null ? ((key.wKey.isPressed ? 1 : 0) - (key.sKey.isPressed ? 1 : 0)) * dt * 0.8f : 0)
                              + (PadInput.Present ? PadInput.Dpad().y * dt * 0.8f : 0);
                     // Zoom is multiplicative, so each scroll notch changes the view by the same
-                    // ratio at any zoom. The 4° floor is MinFov's value written out. ZOOM shows
-                    // 60/sFov, so the range is 2x to 15x.
-                    sFov = Mathf.Clamp(sFov * (1f - zoomStep), 4f, MaxFov);
+                    // ratio at any zoom. ZOOM shows 60/sFov, so the range is 2x to 15x.
+                    sFov = Mathf.Clamp(sFov * (1f - zoomStep), MinFov, MaxFov);
                 }
                 Vector3 wantP = gun.transform.position + Vector3.up * 6f;
                 Quaternion wantR = Quaternion.Euler(-sPitch, sYaw, 0);
@@ -271,7 +270,7 @@ namespace WWFlyers
                 // time scale is paused or slowed.
                 transform.position = Vector3.Lerp(transform.position, wantP, 1f - Mathf.Exp(-14f * dt));
                 transform.rotation = Quaternion.Slerp(transform.rotation, wantR, 1f - Mathf.Exp(-9f * dt));
-                if (cam0 != null) cam0.fieldOfView = Mathf.Lerp(cam0.fieldOfView, sFov, 1f - Mathf.Exp(-12f * dt));
+                if (ownCam != null) ownCam.fieldOfView = Mathf.Lerp(ownCam.fieldOfView, sFov, 1f - Mathf.Exp(-12f * dt));
                 // Range and hit come from this lens first; a picked unit then overrides both, so a
                 // small far target under the sight wins over the terrain or object the ray struck
                 // behind it.
@@ -290,19 +289,19 @@ namespace WWFlyers
                     // With a live lock, the gun aims at the locked unit's own position with its
                     // smoothed velocity for lead, not at the ranged point. The last flag marks the
                     // target as a plane.
-                    bool lock_ = trackD != null && !trackD.Dead;
-                    if (!gun.AimAndFire(lock_ ? trackD.transform.position : hit, trim, lock_ ? trackVel : Vector3.zero,
-                                        lock_ && trackD.kind == TargetKind.Plane))
+                    bool locked = trackD != null && !trackD.Dead;
+                    if (!gun.AimAndFire(locked ? trackD.transform.position : hit, trim, locked ? trackVel : Vector3.zero,
+                                        locked && trackD.kind == TargetKind.Plane))
                         flash = Time.unscaledTime + 1.5f;
                 }
                 // Returning here skips the sight zoom, shell follow and arc, so PlayerGun.AimZoom
                 // keeps whatever it last held while the binoculars are up.
                 return;
             }
-            if (cam0 == null) cam0 = GetComponent<Camera>();
+            if (ownCam == null) ownCam = GetComponent<Camera>();
             // The first field of view seen becomes the normal one. SetScouting has the same guard,
             // so whichever runs first captures it before any zoom changes it.
-            if (cam0 != null && !fovInit) { normalFov = cam0.fieldOfView; aimFov = normalFov; fovInit = true; }
+            if (ownCam != null && !fovInit) { normalFov = ownCam.fieldOfView; aimFov = normalFov; fovInit = true; }
             // [X] in = sight zoom (while following the barrel); [Z] back out. Eased; restored to
             // the normal field of view otherwise (PlayerGun.AimZoom carries the zoom ratio to the gun).
             bool zooming = gun != null && !following;
@@ -317,7 +316,7 @@ namespace WWFlyers
             // AimZoom passes the ratio, for example 30/60 = 0.5, so the gun can slow its aim to
             // match.
             PlayerGun.AimZoom = zooming ? aimFov / normalFov : 1f;
-            if (cam0 != null) cam0.fieldOfView = Mathf.Lerp(cam0.fieldOfView, zooming ? aimFov : normalFov, 1f - Mathf.Exp(-12f * dt));
+            if (ownCam != null) ownCam.fieldOfView = Mathf.Lerp(ownCam.fieldOfView, zooming ? aimFov : normalFov, 1f - Mathf.Exp(-12f * dt));
 
             if (following)
             {
@@ -486,11 +485,11 @@ namespace WWFlyers
                 if (p.z > 0) GUI.Label(new Rect(p.x / s - 60, (Screen.height - p.y) / s - 14, 120, 28), "[ + ]  " + Mathf.RoundToInt(Vector3.Distance(gun.transform.position, landing)) + " m", small);
             }
             string reload = gun.Loaded ? "LOADED" : "RELOADING " + Mathf.CeilToInt((1f - gun.ReloadFraction) * gun.reloadTime) + "s";
-            var p2 = new Rect(30, h - 170, 440, 140);
-            GUI.Box(p2, GUIContent.none);
-            GUI.Label(new Rect(p2.x + 14, p2.y + 8, 420, 28), "TRAVERSE  " + gun.Traverse.ToString("+0.0;-0.0;0.0") + "°     ELEVATION  " + gun.Pitch.ToString("0.0") + "°", small);
-            GUI.Label(new Rect(p2.x + 14, p2.y + 36, 420, 28), "RANGE  " + (haveLanding ? Mathf.RoundToInt(Vector3.Distance(gun.transform.position, landing)) + " m" : "-") + "     " + reload, small);
-            GUI.Label(new Rect(p2.x + 14, p2.y + 64, 420, 74), "Aim: mouse / WASD / arrows / stick (Shift = fine)\nFire: click / Space / RT\nZoom: scroll / Z X     Binoculars: V / Y", small);
+            var box = new Rect(30, h - 170, 440, 140);
+            GUI.Box(box, GUIContent.none);
+            GUI.Label(new Rect(box.x + 14, box.y + 8, 420, 28), "TRAVERSE  " + gun.Traverse.ToString("+0.0;-0.0;0.0") + "°     ELEVATION  " + gun.Pitch.ToString("0.0") + "°", small);
+            GUI.Label(new Rect(box.x + 14, box.y + 36, 420, 28), "RANGE  " + (haveLanding ? Mathf.RoundToInt(Vector3.Distance(gun.transform.position, landing)) + " m" : "-") + "     " + reload, small);
+            GUI.Label(new Rect(box.x + 14, box.y + 64, 420, 74), "Aim: mouse / WASD / arrows / stick (Shift = fine)\nFire: click / Space / RT\nZoom: scroll / Z X     Binoculars: V / Y", small);
         }
     }
 }

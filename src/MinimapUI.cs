@@ -171,16 +171,16 @@ namespace WWFlyers
                         // applies to positions.
                         if (flip) heading += 180;
                         // Enemy planes are drawn larger, and pulse while they are close to you
-                        bool unit = view != Team.None && d.team != view;
+                        bool enemy = view != Team.None && d.team != view;
                         // The close check compares squared distance with 400 squared, meaning
                         // within 400 units, which avoids a square root. It only applies to enemy
                         // planes when you have a team and an own object.
-                        bool hot = unit && own != null && (d.transform.position - ownPos).sqrMagnitude < 400f * 400f;
+                        bool hot = enemy && own != null && (d.transform.position - ownPos).sqrMagnitude < 400f * 400f;
                         // Time.time × 7 through |sin| pulses between 0 and 1 about 2.2 times a
                         // second, brightening the colour and growing the size by up to 40%.
                         float pulse = Mathf.Abs(Mathf.Sin(Time.time * 7f));
                         Take(hot ? Color.Lerp(c, Color.white, 0.55f * pulse) : c,
-                            (unit ? 12f : 10f) * (hot ? 1f + 0.4f * pulse : 1f), -heading + 45f, p);
+                            (enemy ? 12f : 10f) * (hot ? 1f + 0.4f * pulse : 1f), -heading + 45f, p);
                         break;
                     case TargetKind.Soldier:
                         Take(c * 0.9f, 3.2f, 0, p);

@@ -37,7 +37,7 @@ namespace WWFlyers {
         public static PlayerGun Local { get; private set; }
 
         // Shared by every path that spawns a shell (local, remote, client)
-        public static event System.Action<GameObject> Fired;
+        public static event Action<GameObject> Fired;
         public static void NotifyFired(GameObject shell) => Fired?.Invoke(shell);
 
         Mode mode;
@@ -156,8 +156,8 @@ namespace WWFlyers {
             if (mode == Mode.Client) {
                 // Client's reload bar starts right away; the shell comes back through the server.
                 nextFire = Time.time + reloadTime;      // local hint until server confirms
-                if (WWFlyers.Net.NetSession.I != null)
-                    WWFlyers.Net.NetSession.I.SendGunFire();
+                if (NetSession.I != null)
+                    NetSession.I.SendGunFire();
                 return;
             }
             Fired?.Invoke(LaunchShell());
@@ -227,8 +227,8 @@ namespace WWFlyers {
             float g = -Physics.gravity.y;
             // Highest pitch searched: atan(v²/(g·d)), capped at maxPitch. At v=130, g=9.81, d=1000
             // that is atan(1.72) ≈ 60°.
-            float capFrac = Mathf.Min(maxPitch, Mathf.Atan(muzzleSpeed * muzzleSpeed / (g * Mathf.Max(dist, 1f))) * Mathf.Rad2Deg);
-            float lo = minPitch, hi = Mathf.Max(capFrac, minPitch + 1f);
+            float capPitch = Mathf.Min(maxPitch, Mathf.Atan(muzzleSpeed * muzzleSpeed / (g * Mathf.Max(dist, 1f))) * Mathf.Rad2Deg);
+            float lo = minPitch, hi = Mathf.Max(capPitch, minPitch + 1f);
             // Lowest pitch already clears the height, so it takes the flattest shot.
             if (HeightAt(lo, yaw, dist, out tof) >= height) return lo;
             // Even the cap falls short, so it fires at the cap anyway.

@@ -194,8 +194,8 @@ namespace WWFlyers
                     if (gp.leftStickButton.isPressed) boost = 2.6f;
                     yaw += rs.x * 110f * dt;
                     pitch = Mathf.Clamp(pitch - rs.y * 70f * dt, 4f, 88f);
-                    float out_ = gp.rightTrigger.ReadValue(), in_ = gp.leftTrigger.ReadValue();
-                    if (out_ > 0.05f || in_ > 0.05f) Zoom((out_ - in_) * 1.6f * dt);
+                    float zoomIn = gp.rightTrigger.ReadValue(), zoomOut = gp.leftTrigger.ReadValue();
+                    if (zoomIn > 0.05f || zoomOut > 0.05f) Zoom((zoomIn - zoomOut) * 1.6f * dt);
                     if (gp.buttonSouth.wasPressedThisFrame && !HelpCard.IsOpen) FollowKey();
                     if (gp.buttonEast.wasPressedThisFrame && Following != null) Unfollow();
                 }
