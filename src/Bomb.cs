@@ -44,9 +44,8 @@ namespace WWFlyers
                     // Precedence groups the team check as one clause: a teammate is skipped only
                     // while friendly fire is off.
                     if (d == null || d.Dead || d.kind != TargetKind.Plane || d.team == owner.team && !MatchRules.FriendlyFire) continue;
-                    // 256 is AirburstRadius squared (16 × 16), compared on squared distance to
-                    // avoid a square root per plane.
-                    if ((d.transform.position - transform.position).sqrMagnitude < 256f) { Detonate(transform.position); return; }
+                    // Compared on squared distance to avoid a square root per plane.
+                    if ((d.transform.position - transform.position).sqrMagnitude < AirburstRadius * AirburstRadius) { Detonate(transform.position); return; }
                 }
             }
             // Expired live ordnance still detonates where it is, so a shell that misses everything
@@ -59,13 +58,13 @@ namespace WWFlyers
             }
             if (Physics.Raycast(transform.position, step.normalized, out var hit, step.magnitude + 0.1f, ~0, QueryTriggerInteraction.Ignore))
             {
-                var d0 = hit.collider.GetComponentInParent<Damageable>();
+                var hitUnit = hit.collider.GetComponentInParent<Damageable>();
                 // The ray may start inside the launcher's own colliders; without this check a
                 // shell would explode on its own plane at release.
-                bool own = d0 != null && owner != null && d0.gameObject == owner.gameObject;
+                bool own = hitUnit != null && owner != null && hitUnit.gameObject == owner.gameObject;
                 // Visual copies vanish on terrain but pass through damageables, so the
                 // authoritative copy alone decides hits.
-                if (visualOnly && d0 == null) { Destroy(gameObject); return; } // clients never explode locally
+                if (visualOnly && hitUnit == null) { Destroy(gameObject); return; } // clients never explode locally
                 if (!own && !visualOnly) { Detonate(hit.point); return; }
             }
             transform.position += step;
@@ -99,7 +98,7 @@ namespace WWFlyers
             }
             NetEvents.Boom(p, (byte)(shellKind == 2 ? 101 : shellKind == 1 ? 102 : 100), false, owner != null ? (byte)owner.team : (byte)0);
             
-            if (shellKind == 2) FxLibrary.ShellImpact(p, 3f);
+            if (shellKind == 2) FxLibrary.ShellImpact(p, NukeScale);
             else if (shellKind == 1) FxLibrary.TankShellImpact(p, TankShellScale);
             else FxLibrary.BombImpact(p, BombScale);
             

@@ -94,7 +94,7 @@ namespace WWFlyers.Net
         {
             if (kind < 100) FxLibrary.Visual(pos, null, (TargetKind)kind, crash);
             else if (kind == 100) FxLibrary.BombImpact(pos, Bomb.BombScale);
-            else if (kind == 101) FxLibrary.ShellImpact(pos, 3f);
+            else if (kind == 101) FxLibrary.ShellImpact(pos, Bomb.NukeScale);
             else if (kind == 102) FxLibrary.TankShellImpact(pos, Bomb.TankShellScale);
             // 103: the visual grenade has already burst by itself.
         }
