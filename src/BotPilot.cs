@@ -61,7 +61,7 @@ namespace WWFlyers
         void Update()
         {
             if (dmg.Dead) return;
-            var G = BattleCatalog.I;
+            var cat = BattleCatalog.I;
             float ground = BattleCatalog.TerrainHeight(transform.position.x, transform.position.z);
             float alt = transform.position.y - ground;
 
@@ -118,10 +118,10 @@ namespace WWFlyers
                 var enemy = TeamInfo.Opposite(owner.team);
                 // The instance id offsets the phase so bots wander to different points along the
                 // trench, ±200 around it.
-                var wander = G.TrenchPoint(enemy, Mathf.Sin(Time.time * 0.05f + GetInstanceID()) * 200f);
+                var wander = cat.TrenchPoint(enemy, Mathf.Sin(Time.time * 0.05f + GetInstanceID()) * 200f);
                 aimPoint = wander + Vector3.up * 90f;
             }
-            if (Mathf.Abs(transform.position.x) > G.fieldHalfWidth + 300f || Mathf.Abs(transform.position.z) > G.fieldHalfLength + 500f)
+            if (Mathf.Abs(transform.position.x) > cat.fieldHalfWidth + 300f || Mathf.Abs(transform.position.z) > cat.fieldHalfLength + 500f)
                 aimPoint = new Vector3(0, ground + 100f, 0); // head back toward the field, never out of it
 
             // Too low while attacking a ground target: break off and climb.
@@ -168,34 +168,34 @@ namespace WWFlyers
             Vector3 local = transform.InverseTransformDirection(to.normalized);
             // Atan2 of sideways over up gives the roll angle that would put the target above the
             // canopy.
-            float yawAngle = Mathf.Atan2(local.x, local.y) * Mathf.Rad2Deg;        // bank angle toward the target around the nose
+            float bankToTarget = Mathf.Atan2(local.x, local.y) * Mathf.Rad2Deg;        // bank angle toward the target around the nose
             float pitchErr = Mathf.Acos(Mathf.Clamp(local.z, -1, 1)) * Mathf.Rad2Deg;
-            float sx = Mathf.Clamp(yawAngle / 35f, -1f, 1f);
+            float sx = Mathf.Clamp(bankToTarget / 35f, -1f, 1f);
             if (pitchErr < 3f) sx = 0f; // on target: don't wobble the stick
             // Pull is cut to 15% when the target lies well off to the side, so the plane rolls
             // before pulling; targets behind (over 120°) still get full pull.
-            float sy = Mathf.Clamp01(pitchErr / 18f) * (Mathf.Abs(yawAngle) < 70f || pitchErr > 120f ? 1f : 0.15f);
+            float sy = Mathf.Clamp01(pitchErr / 18f) * (Mathf.Abs(bankToTarget) < 70f || pitchErr > 120f ? 1f : 0.15f);
             if (pitchErr < 3f) sy = Mathf.Clamp(local.y * 8f, -1f, 1f);
             // Rudder stays neutral unless a turn or bomb run sets it.
             float rudder = 0f;
             // Roll angle about the nose (0 = level).
             float rollApprox = Mathf.Atan2(-transform.right.y, transform.up.y) * Mathf.Rad2Deg;
             if (bombRun) BombRunControls(bombTarget, out sx, out sy, out rudder);
-            else if (Mathf.Abs(Mathf.DeltaAngle(0f, rollApprox + yawAngle)) > 100f) // target far off the current bank
+            else if (Mathf.Abs(Mathf.DeltaAngle(0f, rollApprox + bankToTarget)) > 100f) // target far off the current bank
                 UprightTurn(to, out sx, out sy, out rudder);
             var aheadFlight = transform.position + transform.forward * pc.speed * 3f;
             var midFlight = transform.position + transform.forward * pc.speed * 1.5f;
-            float terrainAhead = Mathf.Min(
+            float clearanceAhead = Mathf.Min(
                 aheadFlight.y - BattleCatalog.TerrainHeight(aheadFlight.x, aheadFlight.z),
                 midFlight.y - BattleCatalog.TerrainHeight(midFlight.x, midFlight.z));
             // Also recover when the current sink rate would reach the ground within 4.5 s.
             float vertSpeed = transform.forward.y * pc.speed;
             // Time to ground is altitude over sink rate; e.g. alt 40 at -10 m/s gives 4 s, which
             // triggers recovery.
-            bool pathToSeabed = vertSpeed < -2f && alt / -vertSpeed < 4.5f;
+            bool sinkingToGround = vertSpeed < -2f && alt / -vertSpeed < 4.5f;
             // Ground recovery runs before collision avoidance and returns early, so terrain always
             // takes priority over dodging planes.
-            if ((alt < 110f && transform.up.y < 0.35f || alt < 70f || terrainAhead < 55f) || pathToSeabed)
+            if ((alt < 110f && transform.up.y < 0.35f || alt < 70f || clearanceAhead < 55f) || sinkingToGround)
             {
                 // Snap recovery: roll toward level and pull up with added throttle.
                 float rs = Mathf.Abs(transform.right.y) > 0.3f ? -Mathf.Sign(-transform.right.y) * 0.8f : Mathf.Clamp(sx, -0.6f, 0.6f);
@@ -242,7 +242,7 @@ namespace WWFlyers
             // wings are levelled first.
             if (transform.up.y < 0.3f || f2.sqrMagnitude < 0.01f || to2.sqrMagnitude < 1f)
             {
-                sx = Mathf.Clamp((0f - rollDeg) / 25f, -1f, 1f);
+                sx = Mathf.Clamp(-rollDeg / 25f, -1f, 1f);
                 sy = 0f; rudder = 0f;
                 return;
             }
@@ -266,7 +266,7 @@ namespace WWFlyers
             float pitchDeg = Mathf.Asin(Mathf.Clamp(transform.forward.y, -1f, 1f)) * Mathf.Rad2Deg;
             if (transform.up.y < 0.3f || f2.sqrMagnitude < 0.01f)
             {
-                sx = Mathf.Clamp((0f - rollDeg) / 25f, -1f, 1f);
+                sx = Mathf.Clamp(-rollDeg / 25f, -1f, 1f);
                 sy = 0f; rudder = 0f;
                 return;
             }

@@ -31,9 +31,9 @@ namespace WWFlyers {
             a.SetLayerWeight(2, 0f);
             a.SetInteger("DeathIdx", Random.Range(0, 5));
             a.SetTrigger("Die");
-            var c2 = go.AddComponent<Corpse>();
-            c2.born = Time.time;
-            alive.Add(c2);
+            var corpse = go.AddComponent<Corpse>();
+            corpse.born = Time.time;
+            alive.Add(corpse);
             while (alive.Count > 40) {
                 // Evicted entries may already be destroyed; their OnDestroy also calls Remove,
                 // which is harmless after RemoveAt.

@@ -14,9 +14,9 @@ namespace WWFlyers {
         public int recId;                    // record id
         [Tooltip("Plays when destroyed.")] public GameObject deathFx;
         [Tooltip("Destroys this object after N seconds (0 or less = at once).")] public float destroyDelay = 0f;
-        public static event System.Action<Damageable, Owner> AnyKilled;   // fires for ANY kill
-        public event System.Action<Damageable, Owner> Killed;
-        public event System.Action<float> Damaged; // raw damage dealt
+        public static event Action<Damageable, Owner> AnyKilled;   // fires for ANY kill
+        public event Action<Damageable, Owner> Killed;
+        public event Action<float> Damaged; // raw damage dealt
 
         float health;
         bool healthInit;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using WWFlyers;
 using WWFlyers.Net;
 
 namespace WWFlyers {
@@ -34,7 +33,7 @@ namespace WWFlyers {
             r.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
             var gr = g.AddComponent<Grenade>();
             gr.vel = vel; gr.owner = owner; gr.visualOnly = visual;
-            gr.spin = UnityEngine.Random.insideUnitSphere * 540f;
+            gr.spin = Random.insideUnitSphere * 540f;
             // Only the authoritative copy broadcasts; visual copies would echo it back otherwise.
             if (!visual) NetEvents.Launch(from, vel, Grenade.LaunchKind, 0);
             return g;

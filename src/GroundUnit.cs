@@ -69,8 +69,8 @@ namespace WWFlyers {
             float hold = BattleCatalog.I.TrenchZ(TeamInfo.Opposite(team)) + (team == Team.Allies ? -1f : 1f) * stopShortOfEnemy;
             Vector3 here = transform.position;
             // Past the hold line the unit stops but keeps being snapped to the terrain.
-            bool short_ = (team == Team.Allies && here.z < hold) || (team == Team.Central && here.z > hold);
-            if (short_) {
+            bool shortOfHold = (team == Team.Allies && here.z < hold) || (team == Team.Central && here.z > hold);
+            if (shortOfHold) {
                 var fwd = new Vector3(wander.x, 0f, team == Team.Allies ? 1f : -1f).normalized;
                 Face(here + fwd * 10f, 4f, dt);
                 here += fwd * speed * dt;

@@ -58,11 +58,11 @@ namespace WWFlyers {
             var from = transform.position + Vector3.up * 3f + transform.forward * 0.8f;
             var to = t.transform.position + new Vector3(Random.Range(-2.5f, 2.5f), 0f, Random.Range(-2.5f, 2.5f));
             // Flight time grows with distance, within limits.
-            float dt = Mathf.Clamp(Vector3.Distance(from, to) / 18f, 0.9f, 2.4f);
+            float flightTime = Mathf.Clamp(Vector3.Distance(from, to) / 18f, 0.9f, 2.4f);
             float g = -Physics.gravity.y;
-            var flat = to - from;
-            // Vertical term adds g·dt/2 so the arc lands on the target after dt despite gravity.
-            var v = new Vector3(flat.x / dt, flat.y / dt + 0.5f * g * dt, flat.z / dt);
+            var toTarget = to - from;
+            // Vertical term adds g·flightTime/2 so the arc lands on the target after flightTime despite gravity.
+            var v = new Vector3(toTarget.x / flightTime, toTarget.y / flightTime + 0.5f * g * flightTime, toTarget.z / flightTime);
             Grenade.Launch(from, v, owner, false);
         }
 
@@ -79,17 +79,17 @@ namespace WWFlyers {
             // Leading a plane needs its velocity; everything else on the ground does
             // not move well enough for it to matter at this range.
             if (plane) {
-                var f = t.GetComponent<PlaneController>();
+                var pc = t.GetComponent<PlaneController>();
                 // Lead scales with flight time at the 260 tracer speed: 130 units away leads by
                 // half a second of velocity.
-                if (f != null) aim += f.Velocity * Vector3.Distance(from, aim) / 260f;
+                if (pc != null) aim += pc.Velocity * Vector3.Distance(from, aim) / 260f;
             }
 
             // Aircraft get a wider spread.
             float spread = plane ? 6f : 3.5f;
             var rotation = Quaternion.LookRotation(aim - from)
                            * Quaternion.Euler(Random.Range(-spread, spread), Random.Range(-spread, spread), 0f);
-            WWFlyers.Tracer.Fire(from, rotation, owner, 260f, 3.5f, Vector3.zero, 1.2f, 0.1f, true);
+            Tracer.Fire(from, rotation, owner, 260f, 3.5f, Vector3.zero, 1.2f, 0.1f, true);
         }
 
         static readonly int Mask = Damageable.Mask(TargetKind.Soldier, TargetKind.Tank, TargetKind.Gun, TargetKind.Plane);

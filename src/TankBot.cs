@@ -27,7 +27,7 @@ namespace WWFlyers {
             const float PackRadius = 22f;
             Damageable best = null;
             int bestPack = 0;
-            float bestDist = float.MaxValue;
+            float bestDistSq = float.MaxValue;
             var all = Damageable.All;
             for (int i = 0; i < all.Count; i++) {
                 var s = all[i];
@@ -46,8 +46,8 @@ namespace WWFlyers {
                 }
 
                 // Ties go to the closer crowd.
-                if (pack > bestPack || (pack == bestPack && d < bestDist)) {
-                    best = s; bestPack = pack; bestDist = d;
+                if (pack > bestPack || (pack == bestPack && d < bestDistSq)) {
+                    best = s; bestPack = pack; bestDistSq = d;
                 }
             }
             if (best != null) return best;

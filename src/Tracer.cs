@@ -23,10 +23,10 @@ namespace WWFlyers
             if (record)
             {
                 // A netId of 0 is sent when the shooter has no owner or no Damageable.
-                var od = owner != null && owner.TryGetComponent<Damageable>(out var d) ? d.netId : (ushort)0;
+                var ownerNetId = owner != null && owner.TryGetComponent<Damageable>(out var d) ? d.netId : (ushort)0;
                 // The sent velocity includes the inherited part, so remote trail-only copies fly
                 // the same path.
-                WWFlyers.Net.NetEvents.Shot(from, rot * Vector3.forward * speed + inherited, width, od);
+                WWFlyers.Net.NetEvents.Shot(from, rot * Vector3.forward * speed + inherited, width, ownerNetId);
             }
             var go = new GameObject("Tracer");
             go.transform.SetPositionAndRotation(from, rot);

@@ -44,7 +44,7 @@ namespace WWFlyers {
             var helmet = new Color(main.r * 0.8f, main.g * 0.8f, main.b * 0.8f);
             var wheel = new Color(0.3f, 0.2f, 0.1f);
             // Materials match by exact name, after stripping Unity's " (Instance)" suffix.
-            bool Hit(string mat, string[] list) => System.Array.IndexOf(list, mat) >= 0;
+            bool InList(string mat, string[] list) => System.Array.IndexOf(list, mat) >= 0;
 
             foreach (var r in art.GetComponentsInChildren<Renderer>()) {
                 var mats = r.materials; // per-instance copies, original shared materials untouched
@@ -55,9 +55,9 @@ namespace WWFlyers {
                         // Wheel meshes take the Artillery 1 material too; the name filter keeps
                         // angle and reload parts dark.
                         if (isWheel && n == "Artillery 1") m.SetColor("_Color", wheel);
-                        else if (Hit(n, MainMats)) m.SetColor("_Color", main);
-                        else if (Hit(n, DarkMats)) m.SetColor("_Color", dark);
-                        else if (Hit(n, HelmetMats)) m.SetColor("_Color", helmet);
+                        else if (InList(n, MainMats)) m.SetColor("_Color", main);
+                        else if (InList(n, DarkMats)) m.SetColor("_Color", dark);
+                        else if (InList(n, HelmetMats)) m.SetColor("_Color", helmet);
                     }
                     if (m.HasProperty("_Glossiness")) m.SetFloat("_Glossiness", 0.08f);
                 }
