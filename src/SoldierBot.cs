@@ -61,7 +61,8 @@ namespace WWFlyers {
             float flightTime = Mathf.Clamp(Vector3.Distance(from, to) / 18f, 0.9f, 2.4f);
             float g = -Physics.gravity.y;
             var toTarget = to - from;
-            // Vertical term adds g·flightTime/2 so the arc lands on the target after flightTime despite gravity.
+            // Vertical term adds g·flightTime/2 so the arc lands on the target after flightTime
+            // despite gravity.
             var v = new Vector3(toTarget.x / flightTime, toTarget.y / flightTime + 0.5f * g * flightTime, toTarget.z / flightTime);
             Grenade.Launch(from, v, owner, false);
         }
